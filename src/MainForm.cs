@@ -80,10 +80,10 @@ namespace DiskUsage
 		}
 		static string basename(string filename)
 		{
-			int last_slash =  filename.LastIndexOf ('\\');
+			int last_slash =  filename.LastIndexOf (Path.DirectorySeparatorChar);
 
-			// A path ending in a backslash, such as a drive root like "C:\", is returned whole
-			// instead of as an empty string.
+			// A path ending in the platform's separator, such as a root like "C:\" or "/", is
+			// returned whole instead of as an empty string.
 			if ( last_slash == filename.Length - 1)
 				return filename;
 			else
@@ -159,10 +159,10 @@ namespace DiskUsage
 		/// </summary>
 		long TraverseDirectories (string dirname, int level, TreeNode parent)
 		{
-			// Folders deeper than level 3 are neither shown nor counted, so totals above them
-			// leave out their contents.
+			// Folders deeper than level 3 are not shown, but their contents still count towards
+			// the totals above them.
 			if (level > 3)
-				return 0;
+				return ComputeDirectorySize (dirname, level);
 
 			for (int i=0; i<level; i++)
 				Console.Write ("\t");
