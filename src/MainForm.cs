@@ -178,10 +178,20 @@ namespace DiskUsage
 				parent.Nodes.Add (parent_node);
 
 			long size = 0;
-			string[] directories = Directory.GetDirectories (dirname);
+			string[] directories;
+			string[] files;
+			try
+			{
+				directories = Directory.GetDirectories (dirname);
+				files = Directory.GetFiles (dirname);
+			}
+			catch (UnauthorizedAccessException)
+			{
+				// A folder the user may not read is still shown, but counts as empty.
+				directories = files = new string[0];
+			}
 			foreach (string directory in directories)
 				size += TraverseDirectories (directory, level + 1, parent_node);
-			string[] files = Directory.GetFiles (dirname);
 			foreach (string file in files)
 			{
 				FileInfo fi = new FileInfo (file);
@@ -208,7 +218,18 @@ namespace DiskUsage
 		/// </summary>
 		long ComputeDirectorySize (string dirname, int level)
 		{
-			string[] files = Directory.GetFiles (dirname);
+			string[] files;
+			string[] directories;
+			try
+			{
+				files = Directory.GetFiles (dirname);
+				directories = Directory.GetDirectories (dirname);
+			}
+			catch (UnauthorizedAccessException)
+			{
+				// A folder the user may not read counts as empty.
+				files = directories = new string[0];
+			}
 			long total_size = 0;
 
 			foreach (string file in files)
@@ -217,7 +238,6 @@ namespace DiskUsage
 				total_size += fi.Length;
 			}
 
-			string[] directories = Directory.GetDirectories (dirname);
 			foreach (string directory in directories)
 				total_size += ComputeDirectorySize (directory, level + 1);
 			return total_size;
