@@ -68,8 +68,7 @@ namespace DiskUsage
 		[STAThread]
 		static void Main() 
 		{
-			MainForm MyMainForm = new MainForm();
-			Application.Run(MyMainForm);
+			Application.Run(new MainForm());
 		}
 		#endregion
 		#region LibraryCode
@@ -95,7 +94,7 @@ namespace DiskUsage
 			// Uses decimal units, so 1500 bytes shows as "1.50K" and 2500000 as "2.50M".
 			string format = "{0:F2}";
 			if (size < 1000)
-				return "" + string.Format (format, size);
+				return string.Format (format, size);
 			else if (size < 1000*1000)
 				return string.Format (format, size/1000.0) + "K";
 			else if (size<1000*1000*1000)
