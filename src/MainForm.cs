@@ -153,6 +153,23 @@ namespace DiskUsage
 		}
 
 		/// <summary>
+		/// Lists the subfolders and files of dirname; a folder the user may not read counts as
+		/// empty.
+		/// </summary>
+		static void ListDirectory (string dirname, out string[] directories, out string[] files)
+		{
+			try
+			{
+				directories = Directory.GetDirectories (dirname);
+				files = Directory.GetFiles (dirname);
+			}
+			catch (UnauthorizedAccessException)
+			{
+				directories = files = new string[0];
+			}
+		}
+
+		/// <summary>
 		/// Builds the node for dirname under parent (or as a root when level is 0) and returns its
 		/// total size in bytes, including all nested files.
 		/// </summary>
@@ -179,16 +196,8 @@ namespace DiskUsage
 			long size = 0;
 			string[] directories;
 			string[] files;
-			try
-			{
-				directories = Directory.GetDirectories (dirname);
-				files = Directory.GetFiles (dirname);
-			}
-			catch (UnauthorizedAccessException)
-			{
-				// A folder the user may not read is still shown, but counts as empty.
-				directories = files = new string[0];
-			}
+			// A folder the user may not read is still shown, but counts as empty.
+			ListDirectory (dirname, out directories, out files);
 			foreach (string directory in directories)
 				size += TraverseDirectories (directory, level + 1, parent_node);
 			foreach (string file in files)
@@ -217,18 +226,9 @@ namespace DiskUsage
 		/// </summary>
 		long ComputeDirectorySize (string dirname, int level)
 		{
-			string[] files;
 			string[] directories;
-			try
-			{
-				files = Directory.GetFiles (dirname);
-				directories = Directory.GetDirectories (dirname);
-			}
-			catch (UnauthorizedAccessException)
-			{
-				// A folder the user may not read counts as empty.
-				files = directories = new string[0];
-			}
+			string[] files;
+			ListDirectory (dirname, out directories, out files);
 			long total_size = 0;
 
 			foreach (string file in files)
